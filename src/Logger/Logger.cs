@@ -325,10 +325,9 @@ namespace Logger
 			{
 				try
 				{
-					// The fallback file goes under the Templates folder, not folderPath, and is
-					// named by today's date.
+					// The fallback file goes under folderPath and is named by today's date.
 					var path = Path.Combine(
-						Environment.GetFolderPath( Environment.SpecialFolder.Templates ),
+						folderPath,
 						string.Format( fileFormat, DateTime.Now ) ) ;
 					StreamWriter sw = null ;
 					if( File.Exists( path ) )

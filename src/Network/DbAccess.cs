@@ -63,6 +63,7 @@ namespace Network
                 using (cmd = _conn.CreateCommand())
                 {
                     cmd.CommandText = "begin;";
+                    cmd.ExecuteNonQuery();
                 }
             }
             catch (SQLiteException ex)
@@ -87,6 +88,7 @@ namespace Network
                 using (cmd = _conn.CreateCommand())
                 {
                     cmd.CommandText = "commit;";
+                    cmd.ExecuteNonQuery();
                 }
             }
             catch (SQLiteException ex)
@@ -111,6 +113,7 @@ namespace Network
                 using (cmd = _conn.CreateCommand())
                 {
                     cmd.CommandText = "rollback;";
+                    cmd.ExecuteNonQuery();
                 }
             }
             catch (SQLiteException ex)

@@ -113,8 +113,6 @@ namespace Network
 				return( 4205 ) ;
 			}
 			DateTime dateTime = DateTime.Now;
-			// The returned value is the number of rows, which includes the _Total row.
-			value = objectCollection.Count;
 			this.Comment = String.Format("{0,-32} {1,-8} {2,-8} {3,-8}", "ProcessName", "CPU", "Memory", "I/O");
 
 			//データ読込
@@ -159,6 +157,9 @@ namespace Network
 					//_Totalは表示しない
 					if (!name.Equals("_Total"))
 					{
+						// The returned value is the number of rows other than _Total.
+						value++;
+
 						//値取得
 						var cpuTime = processData.GetPercentProcessor(lastProcessData);
 						var ioTime = processData.GetIODataBytes(lastProcessData);
