@@ -214,7 +214,7 @@ namespace Network
 						logData.Time.ToString("yyyy/MM/dd HH:mm:ss"),
 						logData.Status,
 						string.Format("{0} {1}", logData.Value, _monitor.UnitSymbol),
-						logData.Comment});
+						logData.Comment.TrimStart('\n')});
 			}
 		}
 
