@@ -20,7 +20,7 @@ namespace OuiSearch
 
         private static readonly Regex HexLine = new Regex(@"^([0-9A-F]{2}-[0-9A-F]{2}-[0-9A-F]{2})(\s+\(hex\).*)$");
 
-        /// <summary>OUI as XX-XX-XX -> its block of oui.txt, the (hex) line's ID wrapped in &lt;b&gt;.</summary>
+        /// <summary>OUI(XX-XX-XX)->oui.txtのブロック。(hex)行のIDは&lt;b&gt;で囲む</summary>
         private static readonly Dictionary<string, string> Blocks = new Dictionary<string, string>();
 
         static void Main(string[] args)

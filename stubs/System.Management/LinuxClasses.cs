@@ -23,7 +23,7 @@ namespace System.Management
             return type;
         });
 
-        /// <summary>The rows of a class, or null for a class that isn't served.</summary>
+        /// <summary>クラスの行を取得する。提供しないクラスの場合はnull</summary>
         public static List<Dictionary<string, object>> GetRows(string className)
         {
             switch (className.ToLowerInvariant())

@@ -11,7 +11,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    /// <summary>Credentials of a connection. Accepted as given: this machine has no WMI accounts.</summary>
+    /// <summary>接続の資格情報。このマシンにはWMIのアカウントが無いため、そのまま受け付ける</summary>
     public class ConnectionOptions
     {
         public string Username { get; set; }
@@ -19,7 +19,7 @@ namespace System.Management
         public string Authority { get; set; }
     }
 
-    /// <summary>A WMI namespace on a machine, given as \\machine\namespace.</summary>
+    /// <summary>計算機のWMI名前空間。\\計算機名\名前空間 の形式で指定する</summary>
     public class ManagementScope
     {
         private readonly string _machineName;
@@ -68,7 +68,7 @@ namespace System.Management
         }
     }
 
-    /// <summary>A WQL query: SELECT names-or-* FROM class [WHERE name = value].</summary>
+    /// <summary>WQLクエリ。SELECT 名前または* FROM クラス [WHERE 名前 = 値]</summary>
     public class ObjectQuery
     {
         public ObjectQuery(string queryString)
@@ -178,7 +178,7 @@ namespace System.Management
             _properties = properties;
         }
 
-        /// <summary>A property by name, case-insensitive as in WMI.</summary>
+        /// <summary>プロパティ値。WMIと同じく名前の大文字と小文字を区別しない</summary>
         public object this[string propertyName]
         {
             get
@@ -192,7 +192,7 @@ namespace System.Management
             }
         }
 
-        /// <summary>None of the classes served here has a method.</summary>
+        /// <summary>メソッド呼出し。ここで提供するクラスにはメソッドが無い</summary>
         public object InvokeMethod(string methodName, object[] args)
         {
             throw new ManagementException("Invalid method");

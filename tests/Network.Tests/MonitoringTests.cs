@@ -11,7 +11,7 @@ namespace Network.Tests
     {
         private static readonly string[] MonitorNames = { "Name", "CPU", "Memory", "Disk", "Disk Stress", "Network", "Process" };
 
-        /// <summary>One polling pass, as FormMap runs it: subscribe, Start, the first ChangeStatus, Stop, WaitForEnd.</summary>
+        /// <summary>FormMapと同じ手順で1回監視する: 購読、Start、最初のChangeStatus、Stop、WaitForEnd</summary>
         private static Instance RunOnePass(AddressInfo addressInfo)
         {
             File.Delete(addressInfo.MacAddress + ".db");

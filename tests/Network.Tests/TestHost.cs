@@ -8,12 +8,12 @@ using System.Threading;
 
 namespace Network.Tests
 {
-    /// <summary>What the tests need of this machine, and the OUI stand-in that every MacAddress look-up goes to.</summary>
+    /// <summary>テストが使うこのマシンの情報と、MacAddressのベンダー検索先となるOUI検索の代替</summary>
     internal static class TestHost
     {
         private static readonly Lazy<WebProxy> OuiProxy = new Lazy<WebProxy>(StartOuiStandIn);
 
-        /// <summary>Points WebRequest.DefaultWebProxy at the OUI stand-in, started once in this process, so that no look-up leaves this machine.</summary>
+        /// <summary>WebRequest.DefaultWebProxyをこのプロセスで一度だけ起動したOUI検索の代替に向け、検索がこのマシンの外に出ないようにする</summary>
         public static void UseOuiStandIn()
         {
             WebRequest.DefaultWebProxy = OuiProxy.Value;
@@ -44,7 +44,7 @@ namespace Network.Tests
             }
         }
 
-        /// <summary>The IPv4 address with a mask of each Ethernet interface, with that interface.</summary>
+        /// <summary>Ethernetインターフェース毎の、マスクを持つIPv4アドレスとそのインターフェース</summary>
         public static (NetworkInterface Interface, UnicastIPAddressInformation Address)[] EthernetAddresses()
         {
             return NetworkInterface.GetAllNetworkInterfaces()
@@ -55,7 +55,7 @@ namespace Network.Tests
                 .ToArray();
         }
 
-        /// <summary>This machine's first Ethernet address, as ArpSender reports it.</summary>
+        /// <summary>このマシンの最初のEthernetアドレス(ArpSenderが通知する形)</summary>
         public static AddressInfo OwnAddress()
         {
             UseOuiStandIn();
@@ -63,7 +63,7 @@ namespace Network.Tests
             return new AddressInfo(own.Interface.GetPhysicalAddress().GetAddressBytes(), new IPAddressEx(own.Address.Address), "");
         }
 
-        /// <summary>Waits until the condition holds, for a few seconds at the most.</summary>
+        /// <summary>条件が成り立つまで、最大で指定の秒数待つ</summary>
         public static bool WaitFor(Func<bool> condition, int seconds)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
