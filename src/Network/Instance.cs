@@ -132,11 +132,12 @@ namespace Network
 		}
 
 		/// <summary>
-		/// Settings are written back only when the finalizer runs, and the connection is closed
-		/// after the writes.
+		/// Settings are written back only when the finalizer runs, through a connection opened
+		/// afresh because the shared one may already be finalized, and it is closed after the writes.
 		/// </summary>
 		~Instance()
 		{
+			_dbAccess = new DbAccess(this.MacAddress + ".db");
 			_dbAccess.InsertProperty("DefaultUser", DefaultUser.ToString());
 			_dbAccess.InsertProperty("User", User);
 			_dbAccess.InsertProperty("Domain", Domain);

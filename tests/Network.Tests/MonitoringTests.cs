@@ -118,6 +118,45 @@ namespace Network.Tests
             Assert.Equal(366, instance.LogPreservationPeriod);
         }
 
+        /// <summary>設定を変える4台。終了時のファイナライズの順序は毎回異なるので、1台では先に閉じた接続に当たらないことがある</summary>
+        private static readonly string[] SettingsMacAddresses = { "02-00-5E-00-00-0E", "02-00-5E-00-00-0F", "02-00-5E-00-00-10", "02-00-5E-00-00-11" };
+
+        [Fact]
+        public void InstancesFinalizedAtExitStoreSettingsForNextInstances()
+        {
+            TestHost.UseOuiStandIn();
+            foreach (string macAddress in SettingsMacAddresses)
+            {
+                File.Delete(macAddress + ".db");
+            }
+            // 終了時と同じく、ドメインのアンロードはその全オブジェクトを順不同でファイナライズする
+            AppDomain domain = AppDomain.CreateDomain("Exit", null, AppDomain.CurrentDomain.SetupInformation);
+            domain.SetData("Proxy", ((WebProxy)WebRequest.DefaultWebProxy).Address);
+            domain.DoCallBack(ChangeSettingsAndDrop);
+            AppDomain.Unload(domain);
+
+            foreach (string macAddress in SettingsMacAddresses)
+            {
+                var instance = new Instance(new AddressInfo(macAddress, "192.0.2.14", ""));
+                Assert.False(instance.DefaultUser);
+                Assert.Equal("admin", instance.User);
+                Assert.Equal("secret", instance.Password);
+                Assert.Equal(TimeSpan.FromMinutes(2), instance.MonitorInterval);
+                Assert.Equal(30, instance.LogPreservationPeriod);
+            }
+        }
+
+        /// <summary>設定を変えたInstanceへの参照を残さずに返る</summary>
+        private static void ChangeSettingsAndDrop()
+        {
+            WebRequest.DefaultWebProxy = new WebProxy((Uri)AppDomain.CurrentDomain.GetData("Proxy"));
+            foreach (string macAddress in SettingsMacAddresses)
+            {
+                var instance = new Instance(new AddressInfo(macAddress, "192.0.2.14", "")) { DefaultUser = false, User = "admin", Password = "secret", MonitorInterval = TimeSpan.FromMinutes(2) };
+                instance.LogPreservationPeriod = 30;
+            }
+        }
+
         [Fact]
         public void ProcessDataRatesNeedEarlierSampleOfSameProcess()
         {
