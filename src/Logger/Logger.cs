@@ -59,9 +59,9 @@ namespace Logger
 			{
 				Time    = DateTime.Now ;
 				Level   = logLevel ;
-				// Formatted at enqueue time, so braces in a message with no args still go through
-				// string.Format and can throw.
-				Message = string.Format( format, args ) ;
+				// Formatted at enqueue time. A message with no args is taken as it is, so braces in
+				// it (an exception's text, say) are not read as format items.
+				Message = ( args != null  &&  args.Length > 0 ) ? string.Format( format, args ) : format ;
 			}
 		}
 
@@ -313,11 +313,16 @@ namespace Logger
 		{
 			try
 			{
+				// コンソールが無いとき(ウィンドウアプリケーション)は、出力を捨てずに下のファイルへ書く
+				if( Console.OpenStandardOutput() == Stream.Null )
+				{
+					throw new IOException( "コンソールがありません。" ) ;
+				}
 				// コンソールがあるとき(デバッグで実行時)
 				if( Console.Out != null)
 				{
-					// Normal output goes only to the console; the file below is written just when
-					// console output throws.
+					// Normal output goes only to the console; the file below is written when there
+					// is no console or console output throws.
 					Console.Out.WriteLine( string.Format( "{0}", message ) );
 				}
 			}
@@ -340,7 +345,8 @@ namespace Logger
 					}
 
 					sw.WriteLine( string.Format( "\"{0:yyyy/MM/dd HH:mm:ss}\"\t\"{1}\"\t\"{2}\"", time, logLevel, message ) ) ;
-					// A second line records the console error that sent output to the file.
+					// A second line records the console error, or the missing console, that sent
+					// output to the file.
 					sw.WriteLine( string.Format( "\"{0:yyyy/MM/dd HH:mm:ss}\"\t\"{1}\"\t\"{2}\"", DateTime.Now, LogLevel.Fatal, ex.Message ) ) ;
 
 					sw.Close() ;

@@ -121,7 +121,7 @@ namespace Network
                         if (!AddressInfoList.Contains(ownAddress))
                         {
                             AddressInfoList.Add(ownAddress);
-                            _callBackMethod.Invoke();
+                            _callBackMethod?.Invoke();
                         }
                     }
 
@@ -200,7 +200,7 @@ namespace Network
                         if (!AddressInfoList.Contains(addressInfo))
                         {
                             AddressInfoList.Add(addressInfo);
-                            _callBackMethod.Invoke();
+                            _callBackMethod?.Invoke();
                         }
                     }
                 }

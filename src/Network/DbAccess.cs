@@ -608,7 +608,7 @@ namespace Network
                         {
                             var date                 = DateTime.Parse(reader["date"].ToString());
                             var percentProcessorTime = ulong.Parse(reader["percentProcessorTime"].ToString());
-                            var workingSet           = uint.Parse(reader["workingSet"].ToString());
+                            var workingSet           = ulong.Parse(reader["workingSet"].ToString());
                             var ioDataBytesPersec    = ulong.Parse(reader["ioDataBytesPersec"].ToString());
                             var timestamp            = ulong.Parse(reader["timestamp"].ToString());
                             result = new ProcessData(date, name, pid, percentProcessorTime, workingSet, ioDataBytesPersec, timestamp);

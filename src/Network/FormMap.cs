@@ -338,10 +338,18 @@ namespace Network
 
 		/// <summary>
 		/// Raised by Instance.OnChangeStatus once at the end of each polling pass. MachineName is
-		/// the IP string, so it is compared against column 0.
+		/// the IP string, so it is compared against column 0. It is raised on the Instance's thread
+		/// and passed on to the UI thread with BeginInvoke, which does not wait, so FormMap_FormClosed
+		/// can wait for the Instance's thread to end.
 		/// </summary>
 		private void ChangeMonitorStatus(object sender, EventArgs obj)
 		{
+			if (this.InvokeRequired)
+			{
+				this.BeginInvoke(new EventHandler(ChangeMonitorStatus), sender, obj);
+				return;
+			}
+
 			EventArgsInstance eventArgsInstance = obj as EventArgsInstance;
 			if (eventArgsInstance == null)
 			{
@@ -512,42 +520,50 @@ namespace Network
 			{
 				FormWatchLog formWatchLog = new FormWatchLog(instance.GetMonitor(ColumnMonitorOs.HeaderText));
 				formWatchLog.ShowDialog();
+				formWatchLog.Dispose();
 			}
 			else if (e.ColumnIndex == ColumnMonitorCpu.Index)
 			{
 				FormWatchLog formWatchLog = new FormWatchLog(instance.GetMonitor(ColumnMonitorCpu.HeaderText));
 				formWatchLog.ShowDialog();
+				formWatchLog.Dispose();
 			}
 			else if (e.ColumnIndex == ColumnMonitorMemory.Index)
 			{
 				FormWatchLog formWatchLog = new FormWatchLog(instance.GetMonitor(ColumnMonitorMemory.HeaderText));
 				formWatchLog.ShowDialog();
+				formWatchLog.Dispose();
 			}
 			else if (e.ColumnIndex == ColumnMonitorDisk.Index)
 			{
 				FormWatchLog formWatchLog = new FormWatchLog(instance.GetMonitor(ColumnMonitorDisk.HeaderText));
 				formWatchLog.ShowDialog();
+				formWatchLog.Dispose();
 			}
 			else if (e.ColumnIndex == ColumnMonitorDiskStress.Index)
 			{
 				FormWatchLog formWatchLog = new FormWatchLog(instance.GetMonitor(ColumnMonitorDiskStress.HeaderText));
 				formWatchLog.ShowDialog();
+				formWatchLog.Dispose();
 			}
 			else if (e.ColumnIndex == ColumnMonitorNetwork.Index)
 			{
 				FormWatchLog formWatchLog = new FormWatchLog(instance.GetMonitor(ColumnMonitorNetwork.HeaderText));
 				formWatchLog.ShowDialog();
+				formWatchLog.Dispose();
 			}
 			else if (e.ColumnIndex == ColumnMonitorProcess.Index)
 			{
 				FormWatchLog formWatchLog = new FormWatchLog(instance.GetMonitor(ColumnMonitorProcess.HeaderText));
 				formWatchLog.ShowDialog();
+				formWatchLog.Dispose();
 			}
 			else
 			{
 				FormSetting formSetting = new FormSetting();
 				formSetting.Instance = instance;
 				formSetting.ShowDialog();
+				formSetting.Dispose();
 			}
 		}
 
@@ -587,6 +603,7 @@ namespace Network
 
 			FormReport form = new FormReport(instanceList);
 			form.ShowDialog();
+			form.Dispose();
 		}
 	}
 }

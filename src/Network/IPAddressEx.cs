@@ -176,7 +176,8 @@ namespace Network
 		/// <param name="obj">不使用</param>
 		private void GetMacVender(object obj)
 		{
-			// Failure leaves VendorId and VendorName null; errors are only logged.
+			// Failure leaves VendorId and VendorName null and is cached like a result; errors are
+			// only logged.
 			if( this.AddressBytes == null  ||  this.AddressBytes.Length < 3 )
 			{
 				return;
@@ -236,6 +237,14 @@ namespace Network
 			catch( Exception ex )
 			{
 				Logger.Logger.Error( ex.ToString() ) ;
+			}
+			// 見つからなかったときや失敗したときもベンダーIDを覚えておき、同じベンダーを何度も検索しない
+			lock( _syncRoot )
+			{
+				if( _vendorMap.ContainsKey( GetVendorId() ) == false )
+				{
+					_vendorMap.Add( GetVendorId(), VendorName ) ;
+				}
 			}
 		}
 
@@ -429,8 +438,8 @@ namespace Network
 		/// <returns></returns>
 		public static bool operator > ( IPAddressEx address, IPAddressEx others )
 		{
-			// Compare walks a's length and indexes b, so mixing IPv4 and IPv6 can throw or compare
-			// only part.
+			// Compare walks the common length, so an IPv4 address sorts before an IPv6 one that
+			// starts with the same bytes.
 			return( Compare( address.GetAddressBytes(), others.GetAddressBytes() ) > 0 ) ;
 		}
 
@@ -602,26 +611,6 @@ namespace Network
 		/// <returns></returns>
 		private static int Compare( byte[] a, byte[] b )
 		{
-			for( int i = 0 ;  i < a.Length ;  i++ )
-			{
-				if( a[ i ] > b[ i ] )
-				{
-					return( 1 );
-				}
-				if( a[ i ] < b[ i ] )
-				{
-					return( -1 );
-				}
-			}
-			return( 0 ) ;
-		}
-
-		public int CompareTo(IPAddressEx other)
-		{
-			var a = GetAddressBytes() ;
-			var b = other.GetAddressBytes() ;
-			// Compares only the common prefix, so addresses of different length can compare equal
-			// here while == does not.
 			for( int i = 0 ;  i < Math.Min( a.Length, b.Length ) ;  i++ )
 			{
 				if( a[ i ] > b[ i ] )
@@ -633,7 +622,26 @@ namespace Network
 					return( -1 );
 				}
 			}
-			return( 0 ) ;
+			return( a.Length.CompareTo( b.Length ) ) ;
+		}
+
+		public int CompareTo(IPAddressEx other)
+		{
+			var a = GetAddressBytes() ;
+			var b = other.GetAddressBytes() ;
+			// Compares the common prefix, then the length, in the same order as the operators.
+			for( int i = 0 ;  i < Math.Min( a.Length, b.Length ) ;  i++ )
+			{
+				if( a[ i ] > b[ i ] )
+				{
+					return( 1 );
+				}
+				if( a[ i ] < b[ i ] )
+				{
+					return( -1 );
+				}
+			}
+			return( a.Length.CompareTo( b.Length ) ) ;
 		}
 
 		public bool Equals( IPAddressEx other )

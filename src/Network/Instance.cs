@@ -6,6 +6,8 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Runtime.InteropServices;
 using System.Data.SQLite;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace Network
 {
@@ -107,7 +109,7 @@ namespace Network
 			this.DefaultUser = _dbAccess.TrySelectProperty("DefaultUser", out value) ? value == "True" : true;
 			this.User = _dbAccess.TrySelectProperty("User", out value) ? value : null;
 			this.Domain = _dbAccess.TrySelectProperty("Domain", out value) ? value : null;
-			this.Password = _dbAccess.TrySelectProperty("Password", out value) ? value : null;
+			this.Password = _dbAccess.TrySelectProperty("Password", out value) ? Unprotect(value) : null;
 			this.MonitorInterval = TimeSpan.FromMinutes(_dbAccess.TrySelectProperty("MonitorInterval", out value) ? int.Parse(value) : 1);
 			_LogPreservationPeriod = _dbAccess.TrySelectProperty("LogPreservationPeriod", out value) ? int.Parse(value) : 366;
 
@@ -141,12 +143,28 @@ namespace Network
 			_dbAccess.InsertProperty("DefaultUser", DefaultUser.ToString());
 			_dbAccess.InsertProperty("User", User);
 			_dbAccess.InsertProperty("Domain", Domain);
-			_dbAccess.InsertProperty("Password", Password);
+			// The password is stored encrypted for the current user (DPAPI), not as plain text.
+			_dbAccess.InsertProperty("Password", Password == null ? null : Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(Password), null, DataProtectionScope.CurrentUser)));
 			_dbAccess.InsertProperty("MonitorInterval", MonitorInterval.TotalMinutes.ToString());
 			_dbAccess.InsertProperty("LogPreservationPeriod", _LogPreservationPeriod.ToString());
 
 			_dbAccess.Close();
 			Logger.Logger.Error("DBAccess.Close()");
+		}
+
+		/// <summary>
+		/// 暗号化して保存したパスワードを復号する。暗号化していない以前のファイルの値はそのまま返す
+		/// </summary>
+		private static string Unprotect(string value)
+		{
+			try
+			{
+				return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(value), null, DataProtectionScope.CurrentUser));
+			}
+			catch (Exception ex) when (ex is FormatException || ex is CryptographicException)
+			{
+				return value;
+			}
 		}
 
 		/// <summary>
@@ -355,13 +373,13 @@ namespace Network
 
 						string str;
 						// A nonzero return logs the monitor's error code as a decimal status
-						// string. The cause recorded is LastErrorCause from the connection stage.
+						// string, with the monitor's own error cause.
 						int ret = monitor.Execute(out str);
 						if (ret != 0)
 						{
 							Logger.Logger.Error("{0} : {1} : {2}", MachineName, monitor.ToString(), monitor.ErrorCause);
 							LastErrorCode = monitor.ErrorCode;
-							monitor.Log.AddMonitorLog(System.DateTime.Now, monitor.ErrorCode.ToString(), str, LastErrorCause);
+							monitor.Log.AddMonitorLog(System.DateTime.Now, monitor.ErrorCode.ToString(), str, monitor.ErrorCause);
 
 							// reinitialize
 							monitor.Reset();

@@ -131,7 +131,7 @@ namespace Network
 					// pass.
 					var iDProcess         =    uint.Parse(obj[ "IDProcess"          ].ToString());    //プロセスID
 					var percentProcessTime=   ulong.Parse(obj[ "PercentProcessorTime"].ToString());   //CPU使用率
-					var workingSet        =    uint.Parse(obj[ "WorkingSet"         ].ToString());    //作業セット
+					var workingSet        =   ulong.Parse(obj[ "WorkingSet"         ].ToString());    //作業セット
 					var ioDataBytesPersec =   ulong.Parse(obj[ "IODataBytesPersec"   ].ToString());    //I/Oデータバイト数
 					var timeStampSys100ns =   ulong.Parse(obj[ "Timestamp_Sys100NS"  ].ToString());    //Timestamp_Sys100NS
 

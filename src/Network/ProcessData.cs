@@ -20,7 +20,7 @@ namespace Network
         public ulong PercentProcessorTime;
 
         // プロセスが直近に使用しているメモリ容量
-        public uint WorkingSet;
+        public ulong WorkingSet;
 
         // IO Data Bytes/sec
         public ulong IODataBytesPersec;
@@ -38,7 +38,7 @@ namespace Network
         /// <param name="workingSet">プロセスが直近に使用しているメモリ容量.</param>
         /// <param name="ioDataBytesPersec">IO Data Bytes/sec.</param>
         /// <param name="timestamp">時刻.</param>
-        public ProcessData(DateTime date, string name, uint pid, ulong percentProcessorTime, uint workingSet, ulong ioDataBytesPersec, ulong timestamp)
+        public ProcessData(DateTime date, string name, uint pid, ulong percentProcessorTime, ulong workingSet, ulong ioDataBytesPersec, ulong timestamp)
         {
             Date                  = date;
             Name                  = name;
@@ -109,10 +109,10 @@ namespace Network
             // IO Data Bytes
             // 1プロセスあたりの入出力データ転送率（データ入出力要求の入力操作）
             // Win32_PerfRawData_PerfProc_Process.IODataBytesPersecから算出する
-            // 速度(KB/sec) ＝ 100 * (前回測定時からのIO Data Bytesの差) / (前回測定時からの時間の差)
+            // 速度(Byte/sec) ＝ 10000000 * (前回測定時からのIO Data Bytesの差) / (前回測定時からの時間の差(100ns単位))
             // 参照：http://msdn.microsoft.com/ja-jp/library/cc280121.aspx
             //      http://msdn.microsoft.com/ja-jp/library/ms406223(v=VS.85).aspx
-            double ioDataBytes = 100 * ((1.0 * (IODataBytesPersec - lastData.IODataBytesPersec)) / (Timestamp - lastData.Timestamp));
+            double ioDataBytes = 10000000 * ((1.0 * (IODataBytesPersec - lastData.IODataBytesPersec)) / (Timestamp - lastData.Timestamp));
             return ioDataBytes;
         }
     }

@@ -50,6 +50,17 @@ namespace Network.Tests
             {
                 arpSender.Stop();
             }
+
+            var withoutCallBack = new ArpSender();
+            withoutCallBack.Start();
+            try
+            {
+                Assert.True(TestHost.WaitFor(() => withoutCallBack.AddressInfoList.Count >= expected.Count, 10));
+            }
+            finally
+            {
+                withoutCallBack.Stop();
+            }
         }
 
         [Fact]
@@ -65,6 +76,10 @@ namespace Network.Tests
             Assert.Equal(registered[1].Trim(), new MacAddress(oui + "-12-34-56").VendorName);
             Assert.Equal(oui, new MacAddress(oui + "-12-34-56").VendorId);
             Assert.Null(new MacAddress("02-FC-00-00-00-01").VendorName);
+            // 見つからなかったベンダーも覚えておくので、2台目は検索せずに覚えたものを取る
+            MacAddress sameVendor = new MacAddress("02-FC-00-00-00-02");
+            Assert.Equal("02-FC-00", sameVendor.VendorId);
+            Assert.Null(sameVendor.VendorName);
         }
 
         [Fact]
@@ -102,6 +117,10 @@ namespace Network.Tests
             Assert.True(ip == new IPAddressEx("10.1.2.6") && ip != broadcast);
             Assert.Equal("10.1.3.0", (new IPAddressEx("10.1.2.255") + 1).ToString());
             Assert.Equal(0x0602010Au, ip.ToUInt32());
+
+            var ipv6 = new IPAddressEx("a01:206::");
+            Assert.False(ipv6 == ip);
+            Assert.True(ip != ipv6);
         }
 
         [Fact]

@@ -34,6 +34,9 @@ namespace Network.Tests
                 Logger.Logger.Error("above {0}", id);
                 Assert.True(TestHost.WaitFor(() => captured.ToString().Contains("above " + id), 5));
                 Assert.DoesNotContain("below " + id, captured.ToString());
+                // 引数の無いメッセージ(例外の文字列など)の波括弧は書式項目ではない
+                Logger.Logger.Error("no args {braces} " + id);
+                Assert.True(TestHost.WaitFor(() => captured.ToString().Contains("no args {braces} " + id), 5));
 
                 Logger.Logger.SetFolder(folder);
                 Console.SetOut(new ThrowingWriter());

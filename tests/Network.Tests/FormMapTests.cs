@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -24,6 +26,9 @@ namespace Network.Tests
             {
                 form.Show();
                 DataGridView grid = form.Controls.OfType<DataGridView>().Single();
+                // グリッドのセルはUIスレッド(このスレッド)だけが書き換える
+                var threads = new HashSet<int>();
+                grid.CellValueChanged += (sender, e) => { lock (threads) threads.Add(Thread.CurrentThread.ManagedThreadId); };
 
                 // Application.Runの代わりにメッセージを処理しながら、このマシンの行に名前が出るまで待つ
                 Assert.True(TestHost.WaitFor(() =>
@@ -34,6 +39,10 @@ namespace Network.Tests
                         own.MacAddress.ToString() == Convert.ToString(row.Cells[1].Value) &&
                         Dns.GetHostName() == Convert.ToString(row.Cells[4].Value).Trim());
                 }, 60));
+                lock (threads)
+                {
+                    Assert.Equal(new[] { Thread.CurrentThread.ManagedThreadId }, threads);
+                }
             }
             finally
             {

@@ -105,6 +105,8 @@ namespace Network.Tests
             dbAccess.CreatePropertyTable();
             dbAccess.InsertProperty("DefaultUser", "False");
             dbAccess.InsertProperty("User", "monitor");
+            // 暗号化する前のファイルの平文のパスワード
+            dbAccess.InsertProperty("Password", "plain");
             dbAccess.InsertProperty("MonitorInterval", "5");
             dbAccess.Close();
 
@@ -113,7 +115,7 @@ namespace Network.Tests
             Assert.False(instance.DefaultUser);
             Assert.Equal("monitor", instance.User);
             Assert.Null(instance.Domain);
-            Assert.Null(instance.Password);
+            Assert.Equal("plain", instance.Password);
             Assert.Equal(TimeSpan.FromMinutes(5), instance.MonitorInterval);
             Assert.Equal(366, instance.LogPreservationPeriod);
         }
@@ -137,6 +139,7 @@ namespace Network.Tests
 
             foreach (string macAddress in SettingsMacAddresses)
             {
+                Assert.DoesNotContain("secret", File.ReadAllText(macAddress + ".db"));
                 var instance = new Instance(new AddressInfo(macAddress, "192.0.2.14", ""));
                 Assert.False(instance.DefaultUser);
                 Assert.Equal("admin", instance.User);
@@ -165,7 +168,7 @@ namespace Network.Tests
             var current = new ProcessData(now, "worker", 42, 6000000, 4096, 4096, 20000000);
 
             Assert.Equal(50.0, current.GetPercentProcessor(last));
-            Assert.Equal(0.02048, current.GetIODataBytes(last).Value, 10);
+            Assert.Equal(2048.0, current.GetIODataBytes(last).Value, 10);
             Assert.Null(current.GetPercentProcessor(null));
             Assert.Null(current.GetIODataBytes(null));
             var otherProcess = new ProcessData(now, "worker", 43, 1000000, 4096, 2048, 10000000);
