@@ -125,11 +125,11 @@ namespace Network
                         }
                     }
 
-                    IPAddressEx networkAddresss = ipEx & new IPAddressEx(maskEx);
+                    IPAddressEx networkAddress = ipEx & new IPAddressEx(maskEx);
                     IPAddressEx broadCastAddress = ipEx | ~new IPAddressEx(maskEx);
 
-                    // --networkAddresssからbroadCastAddressまで順次ArpSenderを発行
-                    for (IPAddressEx ipAddress = networkAddresss; ipAddress < broadCastAddress; ipAddress++)
+                    // --networkAddressからbroadCastAddressまで順次ArpSenderを発行
+                    for (IPAddressEx ipAddress = networkAddress; ipAddress < broadCastAddress; ipAddress++)
                     {
                         // Each address gets its own work item, so a /24 queues 255 ARP requests
                         // every minute. The state array is built per iteration so each item

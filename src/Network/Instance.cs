@@ -297,17 +297,17 @@ namespace Network
 
 						if (DefaultUser == true)
 						{
-							_wmiInfo.Connecte(MachineName, null, null, null, "root\\CIMV2");
+							_wmiInfo.Connect(MachineName, null, null, null, "root\\CIMV2");
 						}
 						else
 						{
-							_wmiInfo.Connecte(MachineName, User, Domain, Password, "root\\CIMV2");
+							_wmiInfo.Connect(MachineName, User, Domain, Password, "root\\CIMV2");
 						}
 					}
 					if (_wmiInfo.IsConnected == false)
 					{
 						Logger.Logger.Info("{0} : Reconnect", MachineName);
-						_wmiInfo.ReConnecte();
+						_wmiInfo.ReConnect();
 					}
 
 					// RemoteRegistry is started on the target if it is not running.

@@ -115,21 +115,21 @@ namespace Network
                 return 4205;
             }
                         
-            foreach (ManagementObject managemenetObj in managementObjects)
+            foreach (ManagementObject managementObj in managementObjects)
             {
-                string name = managemenetObj["Name"] as string;
+                string name = managementObj["Name"] as string;
                 // Raw counters are cumulative, so one reading alone does not give a load.
-                ulong percentDiskTime = (ulong)managemenetObj["PercentDiskTime"];
+                ulong percentDiskTime = (ulong)managementObj["PercentDiskTime"];
                 ulong percentDiskTime_Base;
                 try
                 {
                     // If PercentDiskTime_Base cannot be read, the system timestamp in 100 ns units
                     // is used as the denominator instead.
-                    percentDiskTime_Base = (ulong)managemenetObj["PercentDiskTime_Base"];
+                    percentDiskTime_Base = (ulong)managementObj["PercentDiskTime_Base"];
                 }
                 catch
                 {
-                    percentDiskTime_Base = (ulong)managemenetObj["Timestamp_Sys100NS"];
+                    percentDiskTime_Base = (ulong)managementObj["Timestamp_Sys100NS"];
                 }
                 DiscStressInfo info = null;
 

@@ -27,12 +27,12 @@ namespace Network
             /// </summary>
             /// <param name="name">名称.</param>
             /// <param name="bytesTotalPerSec">全送受信バイト数</param>
-            /// <param name="timestamp_Sys100NS">測定開始からの時間（システム時刻）</param>
-            public NetworkInfo(string name, ulong bytesTotalPerSec, ulong timestamp_Sys100NS)
+            /// <param name="timestamp_PerfTime">測定開始からの時間（システム時刻）</param>
+            public NetworkInfo(string name, ulong bytesTotalPerSec, ulong timestamp_PerfTime)
             {
                 Name                = name;
                 BytesTotalPerSec    = bytesTotalPerSec;
-                Timestamp_PerfTime  = timestamp_Sys100NS;
+                Timestamp_PerfTime  = timestamp_PerfTime;
             }
         }
 

@@ -58,7 +58,7 @@ namespace Network
 		/// <param name="domain">ドメイン名</param>
 		/// <param name="password">パスワード</param>
 		/// <param name="namespaceName">WMI名前空間名</param>
-		public void Connecte(string machineName, string user, string domain, string password, string namespaceName)
+		public void Connect(string machineName, string user, string domain, string password, string namespaceName)
 		{
 			MachineName = machineName;
 			User = user;
@@ -85,9 +85,9 @@ namespace Network
 		/// <summary>
 		/// 前回の接続情報で再接続する
 		/// </summary>
-		public void ReConnecte()
+		public void ReConnect()
 		{
-			Connecte(MachineName, User, Domain, Password, NamespaceName);
+			Connect(MachineName, User, Domain, Password, NamespaceName);
 		}
 
 		/// <summary>

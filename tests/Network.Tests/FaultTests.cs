@@ -78,7 +78,7 @@ namespace Network.Tests
             var dbAccess = new DbAccess(path);
             dbAccess.CreateProcessDataTable();
             var wmi = new WmiInformation();
-            wmi.Connecte(".", null, null, null, "root\\CIMV2");
+            wmi.Connect(".", null, null, null, "root\\CIMV2");
             var monitor = new MonitorProcess(".", "02-00-5E-00-00-18");
             monitor.Log.DBAccess = dbAccess;
             monitor.SetParam(wmi, null, null, null);
