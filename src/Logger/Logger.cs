@@ -323,7 +323,7 @@ namespace Logger
 				{
 					// Normal output goes only to the console; the file below is written when there
 					// is no console or console output throws.
-					Console.Out.WriteLine( string.Format( "{0}", message ) );
+					Console.Out.WriteLine( message );
 				}
 			}
 			catch( Exception ex )

@@ -402,7 +402,7 @@ namespace Network
 									// values are shown as they are.
 									if (double.TryParse(value, out d))
 									{
-										row.Cells[column.Index].Value = string.Format("{0:0.00} {1}", double.Parse(value), monitor.UnitSymbol);
+										row.Cells[column.Index].Value = string.Format("{0:0.00} {1}", d, monitor.UnitSymbol);
 									}
 									else
 									{
@@ -421,7 +421,7 @@ namespace Network
 								{
 									// セル条件付き書式
 									row.Cells[column.Index].Style.BackColor = Color.Gray;
-									row.Cells[column.Index].Value = string.Format("Failed");
+									row.Cells[column.Index].Value = "Failed";
 									row.Cells[column.Index].ToolTipText = string.Format("{0}", comment);
 								}
 							}

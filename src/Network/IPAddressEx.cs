@@ -64,8 +64,7 @@ namespace Network
 			{
 				// Runs on the calling thread, so the constructor blocks on the web lookup for an
 				// uncached vendor.
-				ParameterizedThreadStart threadStart = GetMacVender;
-				threadStart( null ) ;
+				GetMacVender( null ) ;
 			}
 		}
 
@@ -111,8 +110,7 @@ namespace Network
 			}
 			if( getVender )
 			{
-				ParameterizedThreadStart threadStart = GetMacVender;
-				threadStart( null ) ;
+				GetMacVender( null ) ;
 			}
 		}
 

@@ -73,7 +73,7 @@ namespace Network
 				cpu = dicList[0]["Name"].ToString();
 			}
 
-			value = String.Format( "{0}", machineName );
+			value = machineName ;
 			this.Comment = String.Format(
 				"Name : {0}\nOS : {1}\nServicePack : {2}\nVersion : {3}\nCPU : {4}\nPhysicalMemory : {5} MB",
 				machineName, caption, servicePack, version, cpu, totalVisibleMemorySize );
