@@ -44,7 +44,7 @@ namespace Network
 			this.VendorId      = null ;
 			this.VendorName    = null ;
 
-			bool getVender = false ;
+			bool getVendor = false ;
 			// The vendor cache is shared by all instances, so reads and writes take _syncRoot.
 			lock( _syncRoot )
 			{
@@ -52,7 +52,7 @@ namespace Network
 				// throws.
 				if( _vendorMap.ContainsKey( GetVendorId() ) == false )
 				{
-					getVender = true ;
+					getVendor = true ;
 				}
 				else
 				{
@@ -60,11 +60,11 @@ namespace Network
 					this.VendorName    = _vendorMap[ this.VendorId ] ;
 				}
 			}
-			if( getVender )
+			if( getVendor )
 			{
 				// Runs on the calling thread, so the constructor blocks on the web lookup for an
 				// uncached vendor.
-				GetMacVender( null ) ;
+				GetMacVendor( null ) ;
 			}
 		}
 
@@ -95,12 +95,12 @@ namespace Network
 			this.VendorId      = null ;
 			this.VendorName    = null ;
 
-			bool getVender = false ;
+			bool getVendor = false ;
 			lock( _syncRoot )
 			{
 				if( _vendorMap.ContainsKey( GetVendorId() ) == false )
 				{
-					getVender = true ;
+					getVendor = true ;
 				}
 				else
 				{
@@ -108,9 +108,9 @@ namespace Network
 					this.VendorName    = _vendorMap[ this.VendorId ] ;
 				}
 			}
-			if( getVender )
+			if( getVendor )
 			{
-				GetMacVender( null ) ;
+				GetMacVendor( null ) ;
 			}
 		}
 
@@ -172,7 +172,7 @@ namespace Network
 		/// ベンダー取得
 		/// </summary>
 		/// <param name="obj">不使用</param>
-		private void GetMacVender(object obj)
+		private void GetMacVendor(object obj)
 		{
 			// Failure leaves VendorId and VendorName null and is cached like a result; errors are
 			// only logged.
