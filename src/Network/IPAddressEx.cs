@@ -625,21 +625,8 @@ namespace Network
 
 		public int CompareTo(IPAddressEx other)
 		{
-			var a = GetAddressBytes() ;
-			var b = other.GetAddressBytes() ;
-			// Compares the common prefix, then the length, in the same order as the operators.
-			for( int i = 0 ;  i < Math.Min( a.Length, b.Length ) ;  i++ )
-			{
-				if( a[ i ] > b[ i ] )
-				{
-					return( 1 );
-				}
-				if( a[ i ] < b[ i ] )
-				{
-					return( -1 );
-				}
-			}
-			return( a.Length.CompareTo( b.Length ) ) ;
+			// The same order as the operators: the common prefix, then the length.
+			return( Compare( GetAddressBytes(), other.GetAddressBytes() ) ) ;
 		}
 
 		public bool Equals( IPAddressEx other )
