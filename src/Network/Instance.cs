@@ -44,7 +44,23 @@ namespace Network
 		/// </summary>
 		public volatile string User = null;
 		public volatile string Domain = null;
-		public volatile string Password = null;
+		private volatile string _password = null;
+		/// <summary>
+		/// 設定したときに暗号化した形も作る。~Instance は暗号処理を呼ばずにそれを書くだけにする
+		/// </summary>
+		public string Password
+		{
+			get
+			{
+				return _password;
+			}
+			set
+			{
+				_password = value;
+				_protectedPassword = value == null ? null : Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(value), null, DataProtectionScope.CurrentUser));
+			}
+		}
+		private string _protectedPassword = null;
 		public volatile bool DefaultUser = true;
 
 		public TimeSpan MonitorInterval;
@@ -143,8 +159,8 @@ namespace Network
 			_dbAccess.InsertProperty("DefaultUser", DefaultUser.ToString());
 			_dbAccess.InsertProperty("User", User);
 			_dbAccess.InsertProperty("Domain", Domain);
-			// The password is stored encrypted for the current user (DPAPI), not as plain text.
-			_dbAccess.InsertProperty("Password", Password == null ? null : Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(Password), null, DataProtectionScope.CurrentUser)));
+			// The password is stored encrypted for the current user (DPAPI), in the form made when it was set.
+			_dbAccess.InsertProperty("Password", _protectedPassword);
 			_dbAccess.InsertProperty("MonitorInterval", MonitorInterval.TotalMinutes.ToString());
 			_dbAccess.InsertProperty("LogPreservationPeriod", _LogPreservationPeriod.ToString());
 
